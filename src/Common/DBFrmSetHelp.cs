@@ -1,0 +1,58 @@
+using System;
+
+namespace EMSLog.Common
+{
+    public class DBFrmSetHelp
+    {
+        #region 静态连接字符串属性名
+
+        static readonly string Server = "server";
+        static readonly string Database = "database";
+        static readonly string UserID = "user id";
+        static readonly string Password = "password";
+
+
+        #endregion
+
+        /// <summary>
+        /// 将数据库连接字符串，转换为数据库连接结构对象
+        /// </summary>
+        /// <param name="strDBConnStr">数据库连接字符串</param>
+        /// <returns>数据库连接结构</returns>
+        public static DCDatabase ConnStrToDCDatabase(string strDBConnStr)
+        {
+            DCDatabase oDCDatabase = new DCDatabase() ;
+
+            // Each value is picked by its position after splitting, so this parse works only for
+            // strings in exactly the order server, database, user id, password, as written by
+            // DCDatabaseToConnStr.
+            oDCDatabase.Server = strDBConnStr.Split(new string[] { Server + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[0];
+            oDCDatabase.Database = strDBConnStr.Split(new string[] { Database + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[1];
+
+
+            oDCDatabase.UserID = strDBConnStr.Split(new string[] { UserID + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[2];
+            // Keys are matched case-sensitively and without spaces around "=".
+            oDCDatabase.Password = strDBConnStr.Split(new string[] { Password + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[3];
+            return oDCDatabase;
+        }
+
+        /// <summary>
+        /// 将数据库连接结构对象转换为数据库连接连接字符串
+        /// </summary>
+        /// <param name="oDCDatabase">数据库连接结构对象</param>
+        /// <returns>数据库连接字符串</returns>
+        public static string DCDatabaseToConnStr(DCDatabase oDCDatabase)
+        {
+            string strDBConnStr = String.Empty;
+
+            strDBConnStr = Server + "=" + oDCDatabase.Server + ";";
+            strDBConnStr += Database + "=" + oDCDatabase.Database + ";";
+            strDBConnStr += UserID + "=" + oDCDatabase.UserID + ";";
+            // No trailing ";" follows the password, which keeps the Split positions in
+            // ConnStrToDCDatabase at indices 0 to 3.
+            strDBConnStr += Password + "=" + oDCDatabase.Password;
+
+            return strDBConnStr;
+        }
+    }
+}
