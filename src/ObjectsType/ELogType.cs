@@ -57,6 +57,11 @@ namespace EMSLog.ObjectsType
         /// 其它操作
         /// </summary>
         [EnumMember]
-        OtherOperation
+        OtherOperation,
+        /// <summary>
+        /// 灾备机房
+        /// </summary>
+        [EnumMember]
+        灾备机房
     }
 }

@@ -29,7 +29,7 @@ namespace EMSLog.ObjectsType
         /// Unset type and state default to these members, so a missing state is stored as 失败.
         /// </summary>
         private ELogType _typeID = ELogType.灾备机房;
-        private EOperLogState _state = EOperLogState.失败;
+        private EOperLogState _state = EOperLogState.Failed;
 
         private string _desc = String.Empty;
 
