@@ -62,6 +62,9 @@ namespace EMSLog.Tests
             Assert.Equal(new[] { new DateTime(2025, 4, 2, 15, 30, 5), new DateTime(2025, 3, 10, 9, 0, 0) }, logs.Select(l => l.CreateTime));
             OperLogInfo update = logs[0];
             Assert.Equal(new[] { "张三", "修改", "操作失败", "it's Update", "127.0.0.1" }, new[] { update.UserName, update.TypeName, update.StateName, update.Desc, update.IP });
+            // Reversed dates are swapped; with only an end date, isReturnAll reads from defaultStartYear on.
+            Assert.Equal(2, service.ReadOperLog(101, ELogType.None, EOperLogState.None, end, start).Count);
+            Assert.Equal(2, service.ReadOperLog(101, ELogType.None, EOperLogState.None, new DateTime(), end).Count);
             Assert.Equal(ELogType.Login, service.ReadOperLog(101, ELogType.Login, EOperLogState.None, start, end).Single().TypeID);
             Assert.Equal(EOperLogState.Failed, service.ReadOperLog(101, ELogType.None, EOperLogState.Failed, start, end).Single().State);
             // 王五's role reads every user's logs, but not those of a deleted user.
