@@ -159,9 +159,6 @@ sealed class Connection(TcpClient client, string dataDir)
                     reply.Error(50000, e.Message);
                 }
                 return true;
-            case 0x06: // attention: the batch has already been answered
-                reply.Done(0x0020, 0, 0);
-                return true;
             default:
                 return false;
         }

@@ -111,12 +111,11 @@ sealed class Session(string dataDir) : IDisposable
             string[] names = ((string)found.Rows[0][0]!).Split(',', StringSplitOptions.RemoveEmptyEntries);
             var values = new Dictionary<string, object>();
             int i = 0;
-            foreach (Match arg in Regex.Matches(m.Groups[2].Value, @"N?'((?:[^']|'')*)'|[-+]?\d+(\.\d+)?"))
+            foreach (Match arg in Regex.Matches(m.Groups[2].Value, @"N?'((?:[^']|'')*)'"))
             {
                 if (i == names.Length)
                     throw new Exception($"Procedure {m.Groups[1].Value} has too many arguments specified.");
-                values[names[i++]] = arg.Value.EndsWith('\'') ? arg.Groups[1].Value.Replace("''", "'")
-                    : arg.Groups[2].Success ? double.Parse(arg.Value, CultureInfo.InvariantCulture) : long.Parse(arg.Value);
+                values[names[i++]] = arg.Groups[1].Value.Replace("''", "'");
             }
             if (i < names.Length)
                 throw new Exception($"Procedure {m.Groups[1].Value} expects parameter '{names[i]}', which was not supplied.");
