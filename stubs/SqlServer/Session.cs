@@ -137,30 +137,20 @@ sealed class Session(string dataDir) : IDisposable
             return new Result { Affected = reader.RecordsAffected };
 
         var result = new Result { Names = new string[reader.FieldCount], Types = new char[reader.FieldCount] };
-        var raw = new List<object?[]>();
-        bool typed = false;
-        while (true)
+        bool more = reader.Read();
+        // The declared type where the column has one, else that of the first row's value.
+        for (int i = 0; i < reader.FieldCount; i++)
         {
-            bool more = reader.Read();
-            if (!typed)
-            {
-                // The declared type where the column has one, else that of the first row's value.
-                for (int i = 0; i < reader.FieldCount; i++)
-                {
-                    result.Names[i] = reader.GetName(i);
-                    result.Types[i] = WireType(more ? reader.GetDataTypeName(i) : DeclaredType(reader, i));
-                }
-                typed = true;
-            }
-            if (!more)
-                break;
+            result.Names[i] = reader.GetName(i);
+            result.Types[i] = WireType(DeclaredType(reader, i));
+        }
+        for (; more; more = reader.Read())
+        {
             var row = new object?[reader.FieldCount];
             for (int i = 0; i < row.Length; i++)
-                row[i] = reader.IsDBNull(i) ? null : reader.GetValue(i);
-            raw.Add(row);
+                row[i] = reader.IsDBNull(i) ? null : Convert(reader.GetValue(i), result.Types[i]);
+            result.Rows.Add(row);
         }
-        foreach (var row in raw)
-            result.Rows.Add(row.Select((v, i) => v == null ? null : Convert(v, result.Types[i])).ToArray());
         return result;
     }
 
