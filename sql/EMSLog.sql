@@ -22,5 +22,4 @@ insert into LogType(TypeID, TypeName) values (6, N'修改');
 insert into LogType(TypeID, TypeName) values (7, N'启动服务');
 insert into LogType(TypeID, TypeName) values (8, N'关闭服务');
 insert into LogType(TypeID, TypeName) values (9, N'其它操作');
-insert into LogType(TypeID, TypeName) values (10, N'灾备机房');
 go

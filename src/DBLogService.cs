@@ -44,12 +44,13 @@ namespace EMSLog
         /// </summary>
         public string Error
         {
-            // The latest failure text from this shared instance; callers read it after a call
-            // returns false or an empty list.
-            get { return gsError; }
+            // The failure text of the latest call made on the calling thread; callers read it after
+            // a call returns false or an empty list, and another client's call does not touch it.
+            get { return gsError ?? String.Empty; }
 
         }
-        string gsError = String.Empty;
+        [ThreadStatic]
+        static string gsError;
 
         #endregion    
 
@@ -62,8 +63,8 @@ namespace EMSLog
         /// <returns>成功返回true，失败返回false</returns>
         public bool WriteOperLog(OperLogInfo oLogInfo)
         {
-            // Error holds only the result of the latest call, so it is reset at the start of every
-            // operation.
+            // Error holds only the result of the caller's latest call, so it is reset at the start
+            // of every operation.
             gsError = String.Empty;
             #region 输入验证
 

@@ -69,7 +69,8 @@ namespace EMSLog
         /// <summary>
         /// 错误信息
         /// </summary>
-        private string gsError = string.Empty;
+        [ThreadStatic]
+        private static string gsError;
 
         /// <summary>
         /// 缓存的系统为用户账号与姓名的Dictionary
@@ -319,7 +320,7 @@ namespace EMSLog
                 sSql = sSql + "[IP] varchar(20) not null,";
                 sSql = sSql + "[Machine] varchar(50) not null,";
                 sSql = sSql + "[TypeID] int not null,";
-                sSql = sSql + "[ExpInfo] varchar(100) not null,";
+                sSql = sSql + "[ExpInfo] varchar(max) not null,";
                 sSql = sSql + "[Desc] varchar(100))";
 
                 //创建异常日志表
@@ -442,7 +443,11 @@ namespace EMSLog
             try
             {
                 //初始化一些必要数据
-                SelectInit();
+                // Reads at once on the single service instance fill the caches one at a time.
+                lock (goDictUserIDName)
+                {
+                    SelectInit();
+                }
 
 
                 //检查操作员角色
@@ -489,7 +494,11 @@ namespace EMSLog
             try
             {
                 //初始化一些必要数据
-                SelectInit();
+                // Reads at once on the single service instance fill the caches one at a time.
+                lock (goDictUserIDName)
+                {
+                    SelectInit();
+                }
 
                 //检查操作员角色
                 //如果有超级管理员权限就会查询全部数据

@@ -25,14 +25,14 @@ namespace EMSLog.Common
 
             // Each value is picked by its position after splitting, so this parse works only for
             // strings in exactly the order server, database, user id, password, as written by
-            // DCDatabaseToConnStr.
-            oDCDatabase.Server = strDBConnStr.Split(new string[] { Server + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[0];
-            oDCDatabase.Database = strDBConnStr.Split(new string[] { Database + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[1];
+            // DCDatabaseToConnStr. Empty entries are kept, so an empty value keeps its position.
+            oDCDatabase.Server = strDBConnStr.Split(new string[] { Server + "=", ";" }, StringSplitOptions.None)[1];
+            oDCDatabase.Database = strDBConnStr.Split(new string[] { Database + "=", ";" }, StringSplitOptions.None)[2];
 
 
-            oDCDatabase.UserID = strDBConnStr.Split(new string[] { UserID + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[2];
+            oDCDatabase.UserID = strDBConnStr.Split(new string[] { UserID + "=", ";" }, StringSplitOptions.None)[3];
             // Keys are matched case-sensitively and without spaces around "=".
-            oDCDatabase.Password = strDBConnStr.Split(new string[] { Password + "=", ";" }, StringSplitOptions.RemoveEmptyEntries)[3];
+            oDCDatabase.Password = strDBConnStr.Split(new string[] { Password + "=", ";" }, StringSplitOptions.None)[4];
             return oDCDatabase;
         }
 
@@ -48,8 +48,8 @@ namespace EMSLog.Common
             strDBConnStr = Server + "=" + oDCDatabase.Server + ";";
             strDBConnStr += Database + "=" + oDCDatabase.Database + ";";
             strDBConnStr += UserID + "=" + oDCDatabase.UserID + ";";
-            // No trailing ";" follows the password, which keeps the Split positions in
-            // ConnStrToDCDatabase at indices 0 to 3.
+            // No trailing ";" follows the password; ConnStrToDCDatabase reads the values at the
+            // Split positions 1 to 4.
             strDBConnStr += Password + "=" + oDCDatabase.Password;
 
             return strDBConnStr;

@@ -23,9 +23,14 @@ namespace EMSLog.Common
 
 
             string description = value.ToString();
-            // Fails for a value that matches no single field, such as a combined flag or an
-            // undefined number, because fieldInfo is then null.
             FieldInfo fieldInfo = value.GetType().GetField(description);
+
+            // A value that matches no single field, such as a combined flag or an undefined
+            // number, has no attribute to read: its ToString text is returned.
+            if (fieldInfo == null)
+            {
+                return description;
+            }
 
             // Inherited attributes are not searched; only the attribute placed directly on the
             // field counts.

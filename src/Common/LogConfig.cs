@@ -269,15 +269,14 @@ namespace EMSLog.Common
             string strValue = string.Empty;
             XmlNode node = goXmlDoc.SelectSingleNode(Configuration + "/" + appSettings);
             // Throws NullReferenceException if configuration/appSettings is missing; the property
-            // wrappers catch this.
-            XmlNodeList nodeList = node.ChildNodes;
+            // wrappers catch this. Only the entries with a key attribute are read, so comments and
+            // other nodes are passed over.
+            XmlNodeList nodeList = node.SelectNodes("*[@" + key + "]");
 
             string k = string.Empty;
 
             foreach (XmlNode n in nodeList)
             {
-                // Every child must carry a key attribute; a comment node or an element without one
-                // throws here.
                 k = n.Attributes[key].Value;
 
                 if (k == strKey)
@@ -299,7 +298,7 @@ namespace EMSLog.Common
         private void SetValue(string strKey, string strValue)
         {
             XmlNode node = goXmlDoc.SelectSingleNode(Configuration + "/" + appSettings);
-            XmlNodeList nodeList = node.ChildNodes;
+            XmlNodeList nodeList = node.SelectNodes("*[@" + key + "]");
 
             string k = string.Empty;
 
@@ -309,10 +308,18 @@ namespace EMSLog.Common
 
                 if (k == strKey)
                 {
-                    // An absent key is not added; the file is still saved without any change.
                     n.Attributes[value].Value = strValue;
                     break;
                 }
+            }
+
+            // An absent key is added as a new entry.
+            if (k != strKey)
+            {
+                XmlElement oAdd = goXmlDoc.CreateElement("add");
+                oAdd.SetAttribute(key, strKey);
+                oAdd.SetAttribute(value, strValue);
+                node.AppendChild(oAdd);
             }
 
             // Each set rewrites the whole file at once with the in-memory document.

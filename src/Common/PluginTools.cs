@@ -71,8 +71,8 @@ namespace EMSLog.Common
                 }
                 else
                 {
-                    // The end is midnight on the last day, so records later that day are left out;
-                    // the month table still comes from the start time.
+                    // The end is midnight on the last day; GetLogSelectSql reads every end date up to
+                    // 23:59:59, so that whole day is read. The month table comes from the start time.
                     dicDate.Add(oStartTime, new DateTime(oStartTime.Year, oStartTime.Month, DateTime.DaysInMonth(oStartTime.Year, oStartTime.Month)));
                     return dicDate;
                 }

@@ -57,11 +57,6 @@ namespace EMSLog.ObjectsType
         /// 其它操作
         /// </summary>
         [EnumMember]
-        OtherOperation,
-        /// <summary>
-        /// 灾备机房
-        /// </summary>
-        [EnumMember]
-        灾备机房
+        OtherOperation
     }
 }

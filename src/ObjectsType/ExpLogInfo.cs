@@ -26,9 +26,9 @@ namespace EMSLog.ObjectsType
         private string _iP = String.Empty;
         private string _machine = String.Empty;
         /// <summary>
-        /// An unset type is stored as this member.
+        /// An unset type is None, which CheckExpLogInput refuses.
         /// </summary>
-        private ELogType _typeID = ELogType.灾备机房;
+        private ELogType _typeID = ELogType.None;
         private string _expInfo = String.Empty;
         private string _desc = String.Empty;
 

@@ -26,9 +26,10 @@ namespace EMSLog.ObjectsType
         private string _iP = String.Empty;
         private string _machine =String.Empty;
         /// <summary>
-        /// Unset type and state default to these members, so a missing state is stored as 失败.
+        /// An unset type is None, which CheckOperLogInput refuses; a missing state is stored as
+        /// Failed.
         /// </summary>
-        private ELogType _typeID = ELogType.灾备机房;
+        private ELogType _typeID = ELogType.None;
         private EOperLogState _state = EOperLogState.Failed;
 
         private string _desc = String.Empty;

@@ -181,13 +181,19 @@ sealed class Session(string dataDir) : IDisposable
     };
 
     /// <summary>
-    /// T-SQL to SQLite: int IDENTITY(1,1) becomes an auto-numbered key, N'' a plain literal, and a
-    /// literal that is wholly a date or date-time is stored as yyyy-MM-dd HH:mm:ss.
+    /// T-SQL to SQLite: int IDENTITY(1,1) becomes an auto-numbered key, a table's (n)varchar(n)
+    /// column refuses longer text as SQL Server does and (max) sets no length, N'' becomes a plain
+    /// literal, and a literal that is wholly a date or date-time is stored as yyyy-MM-dd HH:mm:ss.
     /// </summary>
     static string Translate(string sql)
     {
         sql = Regex.Replace(sql, @"\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+primary\s+key)?",
             "integer primary key autoincrement", Options);
+        if (Regex.IsMatch(sql, @"^create\s+table\b", Options))
+        {
+            sql = Regex.Replace(sql, @"(\[\w+\]|\b\w+)\s+(n?varchar)\s*\(\s*(\d+)\s*\)", "$1 $2($3) check(length($1) <= $3)", Options);
+            sql = Regex.Replace(sql, @"\b(n?varchar)\s*\(\s*max\s*\)", "$1", Options);
+        }
         var parts = Split(sql, '\'');
         var text = new StringBuilder();
         for (int i = 0; i < parts.Count; i++)

@@ -48,7 +48,8 @@ namespace EMSLog.Tests
         [Fact]
         public void LogConfig_reads_the_settings_file_and_a_set_rewrites_it()
         {
-            WithSettings(settings => { }, () =>
+            // A comment in the settings, as a hand-edited file has, is passed over.
+            WithSettings(settings => settings.PrependChild(settings.OwnerDocument.CreateComment("数据库连接")), () =>
             {
                 Assert.Equal("server=127.0.0.1;database=EMSSet;user id=sa;password=sa", LogConfig.Instance.EMSSetStr);
                 Assert.Equal(2011, LogConfig.Instance.DefaultStartYear);
@@ -90,6 +91,9 @@ namespace EMSLog.Tests
 
             Assert.Equal("server=127.0.0.1,1433;database=EMSAccess;user id=sa;password=p@ss", connection);
             Assert.Equal(new[] { "127.0.0.1,1433", "EMSAccess", "sa", "p@ss" }, new[] { back.Server, back.Database, back.UserID, back.Password });
+            // An empty field keeps its place.
+            back = DBFrmSetHelp.ConnStrToDCDatabase(DBFrmSetHelp.DCDatabaseToConnStr(new DCDatabase { Server = "ems", Database = "", UserID = "sa", Password = "" }));
+            Assert.Equal(new[] { "ems", "", "sa", "" }, new[] { back.Server, back.Database, back.UserID, back.Password });
         }
 
         [Fact]

@@ -13,9 +13,9 @@ namespace EMSLog.Tests
         public void Queries_return_tables_and_scalars()
         {
             Assert.True(emsSet.testConnection());
-            Assert.Equal("灾备机房", emsSet.ExecuteQueryDataTable("select TypeName from LogType where TypeID = 10").Rows[0][0]);
+            Assert.Equal("其它操作", emsSet.ExecuteQueryDataTable("select TypeName from LogType where TypeID = 9").Rows[0][0]);
             Assert.Equal(2, emsSet.ExecuteQueryDataSet("select TypeID from LogType; select TypeName from LogType;").Tables.Count);
-            Assert.Equal(10, emsSet.ExecuteSqlScalar("select count(*) from LogType"));
+            Assert.Equal(9, emsSet.ExecuteSqlScalar("select count(*) from LogType"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using EMSLog.Common;
 using EMSLog.ObjectsType;
 using Xunit;
@@ -75,28 +76,37 @@ namespace EMSLog.Tests
         }
 
         [Fact]
-        public void An_operation_log_without_a_type_is_refused()
+        public void A_log_without_a_type_is_refused_and_its_caller_keeps_the_reason()
         {
             DBLogService service = new DBLogService();
 
             Assert.False(service.WriteOperLog(Users.OperLog(101, DateTime.Now, ELogType.None, EOperLogState.Succeed)));
+            // Another client's call on the single instance, meanwhile, leaves this caller's reason.
+            Thread other = new Thread(() => service.WriteOperLog(Users.OperLog(101, DateTime.Now, ELogType.Login, EOperLogState.Succeed)));
+            other.Start();
+            other.Join();
             Assert.Equal("写操作日志失败\r\nLogDBAccess.CheckOperLogInfo:操作类型不能为none", service.Error);
+
+            Assert.False(service.WriteExpLog(new ExpLogInfo { SystemName = "EMS", ModuleName = "服务", IP = "127.0.0.1", Machine = "ems-02", ExpInfo = "端口被占用" }));
+            Assert.Equal("写异常日志失败:LogDBAccess.CheckExpLogInfo:操作类型不能为none", service.Error);
         }
 
         [Fact]
         public void Exception_logs_are_written_and_read_back_with_names()
         {
             DBLogService service = new DBLogService();
+            // A stack trace runs to far more than a hundred characters.
+            string trace = "端口被占用\r\n" + string.Concat(Enumerable.Repeat("   at EMSLog.DBLogService.WriteExpLog(ExpLogInfo oLogInfo)\r\n", 4));
             ExpLogInfo log = new ExpLogInfo
             {
                 UserID = 102, CreateTime = new DateTime(2025, 5, 6, 7, 8, 9), TypeID = ELogType.ServiceStart,
-                SystemName = "EMS", ModuleName = "服务", IP = "127.0.0.1", Machine = "ems-02", ExpInfo = "端口被占用",
+                SystemName = "EMS", ModuleName = "服务", IP = "127.0.0.1", Machine = "ems-02", ExpInfo = trace,
             };
             Assert.True(service.WriteExpLog(log), service.Error);
 
             ExpLogInfo read = service.ReadExpLog(102, ELogType.ServiceStart, new DateTime(2025, 5, 1), new DateTime(2025, 5, 31)).Single();
 
-            Assert.Equal(new[] { "李四", "启动服务", "端口被占用", "ems-02" }, new[] { read.UserName, read.TypeName, read.ExpInfo, read.Machine });
+            Assert.Equal(new[] { "李四", "启动服务", trace, "ems-02" }, new[] { read.UserName, read.TypeName, read.ExpInfo, read.Machine });
             Assert.Equal(log.CreateTime, read.CreateTime);
         }
     }
