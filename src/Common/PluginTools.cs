@@ -1,4 +1,3 @@
-using EMSLog.Common;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -110,12 +109,12 @@ namespace EMSLog.Common
             {
                 // Months inclusive of both ends, e.g. Nov 2023 to Feb 2024 gives 1*12 + (2-11) + 1
                 // = 4.
-                int iStartEndMonthDValue1 = iStartEndYearDValue * 12 + iStartEndMonthDValue+1;
+                int iMonthCount = iStartEndYearDValue * 12 + iStartEndMonthDValue+1;
                 DateTime startTemp = oStartTime;
 
               
 
-                for (int i = 0; i < iStartEndMonthDValue1; i++)
+                for (int i = 0; i < iMonthCount; i++)
                 {
                     if (i == 0)
                     {
@@ -125,7 +124,7 @@ namespace EMSLog.Common
                         temDate = new DateTime(oStartTime.Year, oStartTime.Month, DateTime.DaysInMonth(oStartTime.Year, oStartTime.Month),23,59,59);
                         dicDate.Add(oStartTime, temDate);
                     }
-                    else if (i == iStartEndMonthDValue1-1)
+                    else if (i == iMonthCount-1)
                     {
 
                         startTemp = new DateTime(oEndTime.Year, oEndTime.Month, 1, 0, 0, 0);
@@ -167,9 +166,9 @@ namespace EMSLog.Common
                 }
 
                 Dictionary< DateTime,  DateTime> dicNews = new Dictionary<DateTime, DateTime>();
-                foreach (DateTime aa in temKeys)
+                foreach (DateTime oKey in temKeys)
                 {
-                    dicNews.Add(aa, dicDate[aa]);
+                    dicNews.Add(oKey, dicDate[oKey]);
                 }
 
 
