@@ -75,19 +75,19 @@ namespace EMSLog
         /// <summary>
         /// 缓存的系统为用户账号与姓名的Dictionary
         /// </summary>
-        private Dictionary<string, string> goDictUserIDName = new System.Collections.Generic.Dictionary<string, string>();
+        private Dictionary<string, string> goDictUserIDName = new Dictionary<string, string>();
         /// <summary>
         /// 缓存的用户账号与角色ID的Dictionary
         /// </summary>
-        private Dictionary<string, string> goDictUserIDRoleID = new System.Collections.Generic.Dictionary<string, string>();
+        private Dictionary<string, string> goDictUserIDRoleID = new Dictionary<string, string>();
         /// <summary>
         /// 缓存的日志类型ID与名称的Dictionary
         /// </summary>
-        private Dictionary<string, string> goDictTypeIDName = new System.Collections.Generic.Dictionary<string, string>();
+        private Dictionary<string, string> goDictTypeIDName = new Dictionary<string, string>();
         /// <summary>
         /// 缓存的角色ID与名称的Dictionary
         /// </summary>
-        private Dictionary<string, string> goDictRoleIDName = new System.Collections.Generic.Dictionary<string, string>();
+        private Dictionary<string, string> goDictRoleIDName = new Dictionary<string, string>();
         #endregion
 
         /// <summary>
@@ -662,7 +662,6 @@ namespace EMSLog
             string sOrderBy = string.Empty;
             string sTimeCol = string.Empty;
             string sTableName = string.Empty;
-            DateTime[] oKeyTimes = null;
             DateTime oEndTime = new DateTime();
 
             try
@@ -702,9 +701,7 @@ namespace EMSLog
                 if (oDicsTimes != null && oDicsTimes.Count > 0)
                 {//时间Dic非空
 
-                    oKeyTimes = new DateTime[oDicsTimes.Count];
-                    oDicsTimes.Keys.CopyTo(oKeyTimes, 0);
-                    foreach (DateTime oKey in oKeyTimes)
+                    foreach (DateTime oKey in oDicsTimes.Keys)
                     {//根据时间拼接查询语句           
                         oEndTime = oDicsTimes[oKey];
                         sTableName = PluginTools.GetMonthLogTable(sLogTableName, oKey);
@@ -773,7 +770,6 @@ namespace EMSLog
 
             try
             {
-                sSqlWhere = string.Empty;
                 if (iUserID > 0)
                 {
                     sSqlWhere = sSqlWhere + " {0}.[{1}]=" + iUserID.ToString() + " and ";
@@ -817,8 +813,6 @@ namespace EMSLog
         {
             List<OperLogInfo> oLogInfos;
             OperLogInfo oLogTmp;
-            DataTableCollection oTableCols;
-            DataRowCollection oRowCols;
 
 
             try
@@ -831,13 +825,10 @@ namespace EMSLog
                 oLogTmp = null;
                 //进行多表查询时得到DataSet类实例中包含多个Table，
                 //每个Table对应的查询SQL语句，所以应执行两次循环
-                oTableCols = oDataSet.Tables;
-                oRowCols = null;
-                foreach (DataTable curTable in oTableCols)
+                foreach (DataTable curTable in oDataSet.Tables)
                 {
                     //每个表
-                    oRowCols = curTable.Rows;
-                    foreach (DataRow curRow in oRowCols)
+                    foreach (DataRow curRow in curTable.Rows)
                     {
                         //添加行记录
                         if (goDictUserIDName.ContainsKey(curRow[CN_UserID].ToString())
@@ -879,8 +870,6 @@ namespace EMSLog
         {
             List<ExpLogInfo> oLogInfos;
             ExpLogInfo oLogTmp;
-            DataTableCollection oTableCols;
-            DataRowCollection oRowCols;
 
             try
             {
@@ -891,13 +880,10 @@ namespace EMSLog
                 oLogTmp = null;
                 //进行多表查询时得到DataSet类实例中包含多个Table，
                 //每个Table对应的查询SQL语句，所以应执行两次循环
-                oTableCols = oDataSet.Tables;
-                oRowCols = null;
-                foreach (DataTable curTable in oTableCols)
+                foreach (DataTable curTable in oDataSet.Tables)
                 {
                     //每个表
-                    oRowCols = curTable.Rows;
-                    foreach (DataRow curRow in oRowCols)
+                    foreach (DataRow curRow in curTable.Rows)
                     {
                         //添加行记录
                         if (goDictUserIDName.ContainsKey(curRow[CN_UserID].ToString())
@@ -911,7 +897,7 @@ namespace EMSLog
                             oLogTmp.CreateTime = (DateTime)curRow[ExpLogInfo.CN_CreateTime];
                             oLogTmp.IP = curRow[ExpLogInfo.CN_IP].ToString();
                             oLogTmp.Machine = curRow[ExpLogInfo.CN_Machine].ToString();
-                            oLogTmp.TypeID = (ELogType)((int)curRow[OperLogInfo.CN_TypeID]);
+                            oLogTmp.TypeID = (ELogType)((int)curRow[ExpLogInfo.CN_TypeID]);
                             oLogTmp.ExpInfo = curRow[ExpLogInfo.CN_ExpInfo].ToString();
                             oLogTmp.Desc = curRow[ExpLogInfo.CN_Desc].ToString();
                             oLogTmp.UserName = goDictUserIDName[curRow[CN_UserID].ToString()];
