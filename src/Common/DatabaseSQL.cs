@@ -41,7 +41,7 @@ namespace EMSLog.Common
             {
                 objConnection.Close();
                 // The message is built but not returned; failure shows only as false.
-                string sErr = "无法连接到数据库！\r\n" + ex.Message.ToString();
+                string sErr = "无法连接到数据库！\r\n" + ex.Message;
                 return false;
             }
             finally
@@ -72,7 +72,7 @@ namespace EMSLog.Common
             catch (System.Exception ex)
             {
                 objConnection.Close();
-                string sErr = "执行查询语句出错！\r\n" + ex.Message.ToString();
+                string sErr = "执行查询语句出错！\r\n" + ex.Message;
                 // The original exception is replaced by one carrying only its message, so the SQL
                 // error number and stack are not kept.
                 throw new Exception(sErr);
@@ -104,7 +104,7 @@ namespace EMSLog.Common
             catch (System.Exception ex)
             {
                 objConnection.Close();
-                string sErr = "执行查询语句出错！\r\n" + ex.Message.ToString();
+                string sErr = "执行查询语句出错！\r\n" + ex.Message;
                 throw new Exception(sErr);
             }
             finally
@@ -133,7 +133,7 @@ namespace EMSLog.Common
             catch (System.Exception ex)
             {
                 objConnection.Close();
-                string sErr = "执行查询语句出错！\r\n" + ex.Message.ToString();
+                string sErr = "执行查询语句出错！\r\n" + ex.Message;
                 throw new Exception(sErr);            
             }
             finally
