@@ -236,14 +236,14 @@ namespace EMSLog.Common
         {
             // Loading happens once here; later edits to the file are not seen until the process
             // restarts.
-            LogDllConfig();
+            LoadDllConfig();
 
         }
 
         /// <summary>
         /// 加载配置文件
         /// </summary>
-        private void LogDllConfig()
+        private void LoadDllConfig()
         {
             try
             {
